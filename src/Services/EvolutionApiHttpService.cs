@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -272,20 +273,7 @@ public class EvolutionApiHttpService
 
         try
         {
-            var endpoint = await _endpointResolver.ResolveAsync();
-            // V2 returns flat instance objects that are mapped onto InstanceInfoDto here. V1 wraps
-            // each one in an Instance property. Both branches end as the same array, so the lookup
-            // below does not depend on the version.
-            var result = endpoint.Version == WhatsAppApiVersion.V2
-                ? (await GetAsync<FetchInstanceV2Dto[]>(endpoint, "instance/fetchInstances"))
-                    .Map(items => items.Select(x => new InstanceInfoDto
-                    {
-                        InstanceName = x.Name,
-                        Owner = x.OwnerJid,
-                        ProfileName = x.ProfileName
-                    }).ToArray())
-                : (await GetAsync<FetchInstancesResponseDto[]>(endpoint, "instance/fetchInstances"))
-                    .Map(items => items.Select(x => x.Instance).ToArray());
+            var result = await FetchInstancesAsync();
 
             if (result.IsSuccess && result.Value != null)
             {
@@ -305,6 +293,83 @@ public class EvolutionApiHttpService
         {
             _logger.LogError(ex, "Exception while checking if instance exists: {InstanceName}", instanceName);
             return Result.Fail<InstanceInfoDto?>($"Failed to check instance existence: {ex.Message}");
+        }
+    }
+
+    /// <summary>
+    /// Every instance that the gateway lists.
+    /// </summary>
+    private async Task<Result<InstanceInfoDto[]>> FetchInstancesAsync()
+    {
+        var endpoint = await _endpointResolver.ResolveAsync();
+        // V2 returns flat instance objects that are mapped onto InstanceInfoDto here. V1 wraps
+        // each one in an Instance property. Both branches end as the same array, so the lookups
+        // that use it do not depend on the version.
+        return endpoint.Version == WhatsAppApiVersion.V2
+            ? (await GetAsync<FetchInstanceV2Dto[]>(endpoint, "instance/fetchInstances"))
+                .Map(items => items.Select(x => new InstanceInfoDto
+                {
+                    InstanceName = x.Name,
+                    Status = x.ConnectionStatus ?? string.Empty,
+                    Owner = x.OwnerJid,
+                    ProfileName = x.ProfileName
+                }).ToArray())
+            : (await GetAsync<FetchInstancesResponseDto[]>(endpoint, "instance/fetchInstances"))
+                .Map(items => items.Select(x => x.Instance).ToArray());
+    }
+
+    public async Task<Result<List<WhatsAppInstanceDto>>> GetAllInstancesAsync()
+    {
+        _logger.LogDebug("Fetching all WhatsApp instances");
+
+        try
+        {
+            var result = await FetchInstancesAsync();
+            if (result.IsSuccess && result.Value != null)
+            {
+                return Result.Ok(result.Value.Select(x =>
+                    new WhatsAppInstanceDto(x.InstanceName, null, x.Status, x.Status == "open")
+                    {
+                        ConnectedNumber = ToPhoneNumber(x.Owner),
+                        ProfileName = x.ProfileName
+                    }).ToList());
+            }
+
+            _logger.LogError("Failed to fetch all instances, Errors: {Errors}",
+                string.Join(", ", result.Errors.Select(e => e.Message)));
+            return Result.Fail<List<WhatsAppInstanceDto>>(result.Errors);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Exception while fetching all instances");
+            return Result.Fail<List<WhatsAppInstanceDto>>($"Failed to fetch instances: {ex.Message}");
+        }
+    }
+
+    public async Task<Result<ConnectResponseDto>> GetCodeAsync(string number)
+    {
+        var instanceName = GetInstanceName();
+
+        _logger.LogInformation("Getting the pairing code for {PhoneNumber} on instance {InstanceName}",
+            MaskPhoneNumber(number), instanceName);
+
+        try
+        {
+            var endpoint = await _endpointResolver.ResolveAsync();
+            var result = await GetAsync<ConnectResponseDto>(endpoint,
+                $"instance/connect/{instanceName}?number={Uri.EscapeDataString(number)}");
+            if (result.IsFailed)
+            {
+                _logger.LogError("Failed to get the pairing code on instance {InstanceName}, Errors: {Errors}",
+                    instanceName, string.Join(", ", result.Errors.Select(e => e.Message)));
+            }
+
+            return result;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Exception while getting the pairing code on instance: {InstanceName}", instanceName);
+            return Result.Fail<ConnectResponseDto>($"Failed to get the pairing code: {ex.Message}");
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using EvviRel.WhatsApp.Core.Exceptions;
 using EvviRel.WhatsApp.Core.Localization;
@@ -164,6 +165,36 @@ public class WhatsAppService : IWhatsAppService, ITransientDependency
         {
             _logger.LogError(ex, "Unexpected error while logging out");
             return Result.Fail(_localizer["Error:LogoutFailed"].Value);
+        }
+    }
+
+    /// <inheritdoc />
+    public async Task<Result<List<WhatsAppInstanceDto>>> GetAllInstancesAsync()
+    {
+        try
+        {
+            var result = await _httpService.GetAllInstancesAsync();
+            return result;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Unexpected error while getting all instances");
+            return Result.Fail<List<WhatsAppInstanceDto>>(_localizer["Error:ApiRequestFailed"].Value);
+        }
+    }
+
+    /// <inheritdoc />
+    public async Task<Result<ConnectResponseDto>> GetCodeAsync(string number)
+    {
+        try
+        {
+            var result = await _httpService.GetCodeAsync(number);
+            return result;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Unexpected error while getting the pairing code for {PhoneNumber}", MaskPhoneNumber(number));
+            return Result.Fail<ConnectResponseDto>(_localizer["Error:ApiRequestFailed"].Value);
         }
     }
 

@@ -31,7 +31,7 @@ public class IndexModel : AbpPageModel
         _whatsAppService = whatsAppService;
     }
 
-    public CreateInstanceDto Input { get; set; } = new();
+    public CreateInstanceRequestDto Input { get; set; } = new();
 
     public string InstanceName { get; set; } = string.Empty;
     public string QrCodeUrl { get; set; } = string.Empty;
@@ -52,7 +52,7 @@ public class IndexModel : AbpPageModel
         try
         {
             // Get or create default instance
-            var result = await _whatsAppService.ConnectInstanceAsync(InstanceName);
+            var result = await _whatsAppService.ConnectInstanceAsync();
             if (result.IsFailed)
             {
                 HasError = true;
@@ -78,13 +78,13 @@ public class IndexModel : AbpPageModel
     }
 
     /// <summary>
-    /// The page script calls this without an instanceName, so the service receives null.
+    /// The page script calls this without an instanceName; the service acts on the tenant's session.
     /// </summary>
     public async Task<IActionResult> OnGetRefreshAsync(string? instanceName = null)
     {
         try
         {
-            var result = await _whatsAppService.GetInstanceStatusAsync(instanceName);
+            var result = await _whatsAppService.ConnectInstanceAsync();
             if (result.IsFailed)
             {
                 return new JsonResult(new { success = false, errorMessage = result.Errors.First().Message });
@@ -96,11 +96,11 @@ public class IndexModel : AbpPageModel
                 return new JsonResult(new { success = false, errorMessage = allInstances.Errors.First().Message });
             }
             // Replaces the status result with the matching entry from the full listing, so the
-            // JSON carries the listing's fields; if no Id matches, the status result is returned
+            // JSON carries the listing's fields; if no InstanceName matches, the status result is returned
             // unchanged.
             foreach (var instanceItem in allInstances.Value!)
             {
-                if (instanceItem.Id == instance.Id)
+                if (instanceItem.InstanceName == instance.InstanceName)
                 {
                     instance = instanceItem;
                     break;
@@ -151,7 +151,7 @@ public class IndexModel : AbpPageModel
     {
         try
         {
-            var result = await _whatsAppService.LogoutInstanceAsync(instanceName);
+            var result = await _whatsAppService.LogoutAsync();
             if (result.IsFailed)
             {
                 // The script reads "error" here, unlike "errorMessage" in the other handlers.
