@@ -22,18 +22,14 @@ public class SettingDefinition
         bool isVisibleToClients = false,
         bool isInherited = true)
     {
+        // Encryption, client visibility and inheritance have no use where values come only from
+        // configuration, so they are taken and not kept.
         Name = name;
         DefaultValue = defaultValue;
-        IsEncrypted = isEncrypted;
-        IsVisibleToClients = isVisibleToClients;
-        IsInherited = isInherited;
     }
 
     public string Name { get; }
     public string? DefaultValue { get; }
-    public bool IsEncrypted { get; }
-    public bool IsVisibleToClients { get; }
-    public bool IsInherited { get; }
 }
 
 public interface ISettingDefinitionContext
