@@ -13,7 +13,7 @@ public class WhatsAppException : BusinessException
     /// Creates a new WhatsAppException
     /// </summary>
     /// <param name="message">Error message</param>
-    public WhatsAppException(string message) : base(message,logLevel: LogLevel.Warning)
+    public WhatsAppException(string message) : base(message: message, logLevel: LogLevel.Warning)
     {
     }
 
@@ -24,7 +24,7 @@ public class WhatsAppException : BusinessException
     /// </summary>
     /// <param name="message">Error message</param>
     /// <param name="innerException">Inner exception</param>
-    public WhatsAppException(string message, Exception innerException) : base(message, innerException.Message, logLevel: LogLevel.Warning)
+    public WhatsAppException(string message, Exception innerException) : base(message: message, innerException: innerException, logLevel: LogLevel.Warning)
     {
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -74,7 +75,7 @@ public class EvolutionApiHttpService
             var request = new CreateInstanceRequestDto
             {
                 InstanceName = instanceName,
-                Token = instanceName,
+                Token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)),
                 QrCode = true,
                 Integration = "WHATSAPP-BAILEYS"
             };
@@ -435,11 +436,11 @@ public class EvolutionApiHttpService
             return Result.Fail<T>($"The WhatsApp gateway ({endpoint.Version}) is not configured: {key} is empty or invalid");
         }
 
-        var requestMessage = new HttpRequestMessage(method, new Uri(baseUri, path));
+        using var requestMessage = new HttpRequestMessage(method, new Uri(baseUri, path));
         requestMessage.Headers.Add("apiKey", endpoint.ApiKey);
         requestMessage.Content = content;
 
-        var response = await _httpClient.SendAsync(requestMessage);
+        using var response = await _httpClient.SendAsync(requestMessage);
         return await ProcessResponseAsync<T>(response);
     }
 
