@@ -76,8 +76,7 @@ public class WhatsAppService : IWhatsAppService, ITransientDependency
             }
 
             // Send the message
-            var result = await _httpService.SendTextMessageAsync(phoneNumber, message);
-            return result;
+            return await _httpService.SendTextMessageAsync(phoneNumber, message);
         }
         catch (WhatsAppException ex)
         {
@@ -99,8 +98,7 @@ public class WhatsAppService : IWhatsAppService, ITransientDependency
         // only need to check IsFailed.
         try
         {
-            var result = await _httpService.GetInstanceStateAsync();
-            return result;
+            return await _httpService.GetInstanceStateAsync();
         }
         catch (Exception ex)
         {
@@ -114,8 +112,7 @@ public class WhatsAppService : IWhatsAppService, ITransientDependency
     {
         try
         {
-            var result = await _httpService.ConnectInstanceAsync();
-            return result;
+            return await _httpService.ConnectInstanceAsync();
         }
         catch (Exception ex)
         {
@@ -129,8 +126,7 @@ public class WhatsAppService : IWhatsAppService, ITransientDependency
     {
         try
         {
-            var result = await _httpService.CheckIfInstanceExistsAsync();
-            return result;
+            return await _httpService.CheckIfInstanceExistsAsync();
         }
         catch (Exception ex)
         {
@@ -158,8 +154,7 @@ public class WhatsAppService : IWhatsAppService, ITransientDependency
                 return Result.Fail(_localizer["Error:NotConnected"].Value);
             }
 
-            var result = await _httpService.LogoutAsync();
-            return result;
+            return await _httpService.LogoutAsync();
         }
         catch (Exception ex)
         {
@@ -173,8 +168,7 @@ public class WhatsAppService : IWhatsAppService, ITransientDependency
     {
         try
         {
-            var result = await _httpService.GetAllInstancesAsync();
-            return result;
+            return await _httpService.GetAllInstancesAsync();
         }
         catch (Exception ex)
         {
@@ -188,8 +182,7 @@ public class WhatsAppService : IWhatsAppService, ITransientDependency
     {
         try
         {
-            var result = await _httpService.GetCodeAsync(number);
-            return result;
+            return await _httpService.GetCodeAsync(number);
         }
         catch (Exception ex)
         {
